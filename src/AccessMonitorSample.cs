@@ -115,7 +115,7 @@ namespace DrariLix.Data
 
                     if (sbParam.SmplTypePropCount() > 0)
                     {
-                        string analysisTypeWhereList = NorletecUtils.BuildAnalysisTypeWhereList(sbParam.SampleTypeList);
+                        string analysisTypeWhereList = JuweUtils.BuildAnalysisTypeWhereList(sbParam.SampleTypeList);
                         if (analysisTypeWhereList != null)
                         {
                             query.AppendFormat(" AND R.Analysentyp IN {0} ", analysisTypeWhereList);
@@ -124,7 +124,7 @@ namespace DrariLix.Data
 
                     if (sbParam.UserPropCount() > 0)
                     {
-                        string userListStr = NorletecUtils.BuildWhereListStr(sbParam.UserList);
+                        string userListStr = JuweUtils.BuildWhereListStr(sbParam.UserList);
                         if (userListStr != null)
                         {
                             query.AppendFormat(" AND R.User IN {0} ", userListStr);

@@ -7,7 +7,6 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Timers;
 
-using JuweUtils;
 using Topos.TPDBConnection;
 using Topos.TPDataTier;
 using Topos.ToposExceptions;
@@ -58,7 +57,7 @@ namespace DrariLix.Data
         /// 
         /// </summary>
         /// <param name="inst"></param>
-        public BSTMonitor(Instrument inst)
+        public BSTMonitor(JuweUtils.Instrument inst)
             : base(inst)
         {
             mDeleteEnabled = false;

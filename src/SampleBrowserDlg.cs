@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinTabControl;
-using ToposData;
 
 using Sherpa.SherpaBSTier;
 using Sherpa.BSTierInterface;

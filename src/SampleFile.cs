@@ -154,7 +154,7 @@ namespace DrariLix.Data
 			// A secondary operand handed to the one for code 2, presumably filled from the same
 			// line.
 			Operand opInstrument = new Operand("Instrument", mSampleData);
-			mOpCodes.Add("2", new OpDevice("DeviceIdent", mSampleData, opInstrument));
+			mOpCodes.Add("2", new OpDevice("DeviceIdent", mSampleData, new Operand[] {opInstrument}));
 			mOpCodes.Add("4", new OpDate("DateTime", mSampleData));
 			mOpCodes.Add("6", new OpTime("DateTime", mSampleData));
 			mOpCodes.Add("8", new Operand("AnalysisNum", mSampleData));
@@ -170,7 +170,7 @@ namespace DrariLix.Data
 			Operand opWeightUnitsType = new OpText("AnalysisType", mSampleData, @"Sample Analysis");
 			mOpCodes.Add("34", new OpDouble("Weight", mSampleData, new Operand[] {opWeightUnits, opWeightUnitsType}, mNumInfo));
 			Operand opConfigFile = new Operand("ConfigFile", mSampleData);
-			mOpCodes.Add("52", new Operand("ConfigFileID", mSampleData, opConfigFile));
+			mOpCodes.Add("52", new Operand("ConfigFileID", mSampleData, new Operand[] {opConfigFile}));
 			mOpCodes.Add("76", new OpSampleCode("SampleCode", mSampleData));
 			mOpCodes.Add("78", new OpDouble("AirPressure", mSampleData, mNumInfo));
 			mOpCodes.Add("80", new OpDouble("Temperature", mSampleData, mNumInfo));
@@ -417,6 +417,14 @@ namespace DrariLix.Data
 		/// </summary>
 		public void GetBrowserData(DataSet dataSet, ISetupParams setupParam) 
 		{
+		}
+
+		/// <summary>
+		/// A file has no records to validate.
+		/// </summary>
+		public bool ValidateData(int RecordId) 
+		{
+			return false;
 		}
 
 		/// <summary>

@@ -13,13 +13,11 @@ namespace DrariLix.Data
 	using System.Data.SqlClient;
 
 	using Topos.ToposExceptions;
-	using Topos.Utilities;
 	using Topos.TPDBConnection;
 	using Topos.TPDataTier;
 	using Sherpa.DataTierInterface;
 	using Sherpa.BSTierInterface;
 
-	using Topos.CryptoUtilities;
 	using Sherpa.SherpaBSTier;
 
 	using Topos.DatabaseTypes;
