@@ -80,10 +80,10 @@ namespace Sherpa.SherpaBSTier
         private Panel mPanelSelect = new Panel { Dock = DockStyle.Left, Width = 230 };
         private Label mWizard = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft };
         private string[] mWizardText = (string[])WizardText.Clone();
-        protected Button btnApply = new Button { Text = "Apply" };
-        protected Button btnGetAll = new Button { Text = "Get All", Enabled = false };
-        private Button btnOK = new Button { Text = "OK" };
-        private Button btnCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+        protected Button btnApply = new Button { Name = "btnApply", Text = "Apply" };
+        protected Button btnGetAll = new Button { Name = "btnGetAll", Text = "Get All", Enabled = false };
+        private Button btnOK = new Button { Name = "btnOK", Text = "OK" };
+        private Button btnCancel = new Button { Name = "btnCancel", Text = "Cancel", DialogResult = DialogResult.Cancel };
 
         protected BrowserDlg()
         {
