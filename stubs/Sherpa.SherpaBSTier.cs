@@ -166,6 +166,9 @@ namespace Sherpa.SherpaBSTier
             return ds;
         }
 
+        /// <summary>The session's query parameters, to save the session.</summary>
+        public ISetupParams SessionParams { get { return BaseISetupParams; } }
+
         /// <summary>The session's data.</summary>
         public DataSet Data { get { return mDataSet; } }
 
