@@ -136,11 +136,6 @@ namespace Sherpa.SherpaBSTier
         protected void InitMonitorMode(DataSet monitorData)
         {
             btnGetAll.Visible = false;
-            if (monitorData != null)
-            {
-                DataSetRef = monitorData;
-                mGrid.DataSource = SelectTable(monitorData);
-            }
         }
 
         public void Execute()
