@@ -105,7 +105,8 @@ namespace DrariLix.Data
 		/// Do Juwe Sample Table Translations
 		/// </summary>
 		/// <param name="dataSet"></param>
-		private void DoSampleTranslations(DataSet dataSet)
+		/// <param name="startingRow">first row to translate</param>
+		private void DoSampleTranslations(DataSet dataSet, int startingRow)
 		{
 			if (dataSet.Tables.Contains("Samples"))
 			{
@@ -127,8 +128,9 @@ namespace DrariLix.Data
 				if (dmyOfUseCol != -1 && hmsOfUseCol != -1 && dateColIndex != -1 && atypeIdColIndex != -1 && atypeColIndex != -1 &&
 					vUnitsIdColIndex != -1 && volumeColIndex != -1 && vUnitsColIndex != -1 && weightColIndex != -1 && wUnitsColIndex != -1)
 				{
-					foreach (DataRow smplRow in smplTbl.Rows)
+					for (int i = startingRow; i < smplTbl.Rows.Count; i++)
 					{
+						DataRow smplRow = smplTbl.Rows[i];
 						dtmValue = Convert.ToDateTime(smplRow[dmyOfUseCol]);
 						tmValue = Convert.ToDateTime(smplRow[hmsOfUseCol]);
 						smplRow[dateColIndex] = JuweUtils.TranslateDateTime(dtmValue, tmValue);
@@ -327,7 +329,7 @@ namespace DrariLix.Data
 					AddRelation(juweDataSet, "Samples", "MessID", "Elements", "MessID", "Elements", false);
 				}
 
-				DoSampleTranslations(juweDataSet);
+				DoSampleTranslations(juweDataSet, mStartingSamplesRow);
 				DoElementTranslations(juweDataSet);
 
 				//---New Samples: Get the last inserted MessID
@@ -419,7 +421,7 @@ namespace DrariLix.Data
 				DataTable smplTbl = smplSet.Tables.Add("Samples");
 				InitSamplesTable(smplTbl);									//Tests and Data
 				mIGetDataSample.GetBrowserData(smplSet, mISetupParams);		//load browser from db
-				DoSampleTranslations(smplSet);
+				DoSampleTranslations(smplSet, 0);
 			}
 			catch (DataTierException dtEx)
 			{
