@@ -53,7 +53,8 @@ namespace DrariLix.Data
                     }
                 }
 
-                query.Append(" ) ");
+                if (!first)
+                    query.Append(" ) ");
 
                 query.Append(" ORDER BY RPS.IndexResultsPerSignal");
 

@@ -111,7 +111,8 @@ namespace DrariLix.Data
                         }
                     }
 
-                    query.Append(" ) ");
+                    if (!first)
+                        query.Append(" ) ");
 
                     if (sbParam.SmplTypePropCount() > 0)
                     {

@@ -176,6 +176,7 @@ namespace DrariLix.Data
             try
             {
                 BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new SessionParamsBinder();
                 mMonBrwParam = (MonitorBrowserParam)formatter.Deserialize(stream);
 
                 if (mMonBrwParam == null)
@@ -389,14 +390,18 @@ namespace DrariLix.Data
                         mErrorOverrunCnt = 0;
                         if (!mIsMonitorRT)
                         {
+                            bool gotData;
                             lock (mGetDataLock)
                             {
-                                GetMonitorData();
+                                gotData = GetMonitorData();
                                 mGetDataInProgress = false;
                             }
 
-                            mMonitorDataEventArg.Init(MonitorAcqType.eMonitorGetData, false);
-                            mDelegateNewData(mMonitorDataEventArg);
+                            if (gotData)
+                            {
+                                mMonitorDataEventArg.Init(MonitorAcqType.eMonitorGetData, false);
+                                mDelegateNewData(mMonitorDataEventArg);
+                            }
                             mProcessingData = false;
                         }
                         else if(mDataSet.Tables.Count == 0)
@@ -404,14 +409,18 @@ namespace DrariLix.Data
                             // No prior data, get the data 
                             // But don't increment Id
                             AppendId = 0;
+                            bool gotData;
                             lock (mGetDataLock)
                             {
-                                GetMonitorData();
+                                gotData = GetMonitorData();
                                 mGetDataInProgress = false;
                             }
 
-                            mMonitorDataEventArg.Init(MonitorAcqType.eMonitorGetData, false);
-                            mDelegateNewData(mMonitorDataEventArg);
+                            if (gotData)
+                            {
+                                mMonitorDataEventArg.Init(MonitorAcqType.eMonitorGetData, false);
+                                mDelegateNewData(mMonitorDataEventArg);
+                            }
                             mProcessingData = false;
                         }
                         else
@@ -496,7 +505,7 @@ namespace DrariLix.Data
             }
             finally
             {
-                if (mMonBrwParam != null)
+                if (status && mMonBrwParam != null)
                     mMonBrwParam.SampleIDs.Clear();
             }            
 
@@ -531,10 +540,10 @@ namespace DrariLix.Data
 
             if (!mGetDataInProgress)
             {
-                mGetDataInProgress = true;
-                mProcessingData = true;
                 if (mMonBrwParam.SampleIDs.Count > 0 && !mIsMonitorRT)
                 {
+                    mGetDataInProgress = true;
+                    mProcessingData = true;
                     try
                     {
                         lock (mGetDataLock)
@@ -562,7 +571,7 @@ namespace DrariLix.Data
                     }
                     finally
                     {
-                        if (mMonBrwParam != null)
+                        if (status && mMonBrwParam != null)
                             mMonBrwParam.SampleIDs.Clear();
                         mGetDataInProgress = false;
                         mProcessingData = false;
@@ -752,6 +761,7 @@ namespace DrariLix.Data
             
             monitorSiftDlg.ShowDialog();            
             bool status = monitorSiftDlg.GetChangeStatus();
+            monitorSiftDlg.Dispose();
 
             if (status == false && mSaveBrwParams != null && mSaveBrwParams.Length > 0)
             {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Windows.Forms;
@@ -231,6 +233,7 @@ namespace DrariLix.Data
 			try
 			{
 				BinaryFormatter bDeserialize = new BinaryFormatter();
+				bDeserialize.Binder = new SessionParamsBinder();
 				juweParam = (SampleBrowserParam) bDeserialize.Deserialize(stream);
 				if (juweParam == null)
 					throw new Topos.ToposExceptions.BSTierException("Failed reading Query Parameters");
@@ -458,5 +461,31 @@ namespace DrariLix.Data
 		}
 
 
+	}
+
+	/// <summary>
+	/// Reads a stored session's query parameters back only as the types a session holds: the
+	/// add-in's own, the host framework's, and plain values and lists.
+	/// </summary>
+	internal class SessionParamsBinder : SerializationBinder
+	{
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			Type type = Type.GetType(typeName + ", " + assemblyName);
+			if (type == null || !IsSessionType(type))
+				throw new SerializationException("Type not allowed in a stored session: " + typeName);
+			return type;
+		}
+
+		private static bool IsSessionType(Type type)
+		{
+			if (type.IsArray)
+				return IsSessionType(type.GetElementType());
+			if (type.IsGenericType)
+				return type.GetGenericTypeDefinition() == typeof(List<>) && IsSessionType(type.GetGenericArguments()[0]);
+			return type.Assembly == typeof(SessionParamsBinder).Assembly || type.Assembly == typeof(BrowserParam).Assembly ||
+				type.IsPrimitive || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) ||
+				type == typeof(ArrayList) || type == typeof(object);
+		}
 	}
 }

@@ -63,8 +63,8 @@ namespace DrariLix.Data
 
         public void GetObjectData(SerializationInfo info, StreamingContext ctxt)
         {
-            // Always writes mVersion (2), so LowHighState is never written and reloads as Off for
-            // newer data.
+            // Always writes mVersion (2): LowHighState is not written, it is read back from the
+            // ElemLow and ElemHigh flags.
             info.AddValue("ElementInfoVersion", mVersion);
             info.AddValue("Elem", mElem);
             info.AddValue("ElemLow", mElemLow);
@@ -104,13 +104,13 @@ namespace DrariLix.Data
         }
 
         /// <summary>
-        /// Reflects only the legacy state, not the ElemLow/ElemHigh flags.
+        /// The legacy state as text, taken from the ElemLow/ElemHigh flags.
         /// </summary>
         public string GetLowHighText()
         {
-            if (mLowHighState == ELowHighState.Low)
+            if (LowHighState == ELowHighState.Low)
                 return "Low";
-            else if (mLowHighState == ELowHighState.High)
+            else if (LowHighState == ELowHighState.High)
                 return "High";
             else
                 return "";            
@@ -144,11 +144,13 @@ namespace DrariLix.Data
         {
             get 
             {                
-                return mLowHighState;                
+                return mElemLow ? ELowHighState.Low : mElemHigh ? ELowHighState.High : ELowHighState.Off;                
             }
             set 
             {
                 mLowHighState = value;            
+                mElemLow = value == ELowHighState.Low;
+                mElemHigh = value == ELowHighState.High;
             }
         }
 

@@ -33,7 +33,6 @@ namespace DrariLix.Data
 				info.AddValue("FilterList", mFilterList);
 			else
 			{
-				mFilterList = null;
 				info.AddValue("FilterList", (ColFilterList)null);
 			}
 		}

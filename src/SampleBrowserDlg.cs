@@ -749,7 +749,7 @@ namespace DrariLix.Data
 			int elemCount = mSampleBrowserParam.GetElemInfoAll.Count;
 			if ( (elemCount >= 1 && (this.chkElem1Low.Checked || this.chkElem1High.Checked) ) ||
 				 (elemCount >= 2 && (this.chkElem2Low.Checked || this.chkElem2High.Checked) ) ||
-				 (elemCount == 3 && (this.chkElem3Low.Checked || this.chkElem3High.Checked) )
+				 (elemCount >= 3 && (this.chkElem3Low.Checked || this.chkElem3High.Checked) )
 				 )
 			{
 				return true;

@@ -254,7 +254,8 @@ namespace DrariLix.Data
 						if(start)start = false;
                     }
                 }
-                SqlCmd.Append(" ) ");
+                if (!start)
+                    SqlCmd.Append(" ) ");
 
 				if(smplBrwParam.SmplTypePropCount() > 0)
 				{

@@ -124,13 +124,20 @@ namespace DrariLix.Data.Tests
         public void StartMonitoring_WithoutAConnection_DoesNotStart()
         {
             BSTier tier = Tier();
-            tier.NewSession();
+            MonitorBrowserParam param = (MonitorBrowserParam)tier.NewSession();
             IMonitor monitor = (IMonitor)tier.GetDepSessionObject();
+            List<MonitorMsgEventArg> messages = new List<MonitorMsgEventArg>();
+            monitor.SetMessageDelegate(messages.Add);
             monitor.SetupMonitor(false, 1, 1);
 
             Assert.False(monitor.StartMonitoring());
             Assert.False(monitor.MonitorStatus());
             Assert.False(monitor.GetMonitorDataPending());
+            messages.Clear();
+            param.SampleIDs.Add(5);
+            Assert.False(monitor.GetMonitorDataPending());
+            Assert.Equal("Failed getting instrument Data", Assert.Single(messages).Message);
+            Assert.Equal(new object[] { 5 }, param.SampleIDs.ToArray());
             Assert.False(monitor.StopMonitoring());
             monitor.MonitorDispose();
         }

@@ -110,6 +110,13 @@ namespace DrariLix.Data.Tests
         {
             Assert.Throws<Topos.ToposExceptions.BSTierException>(() =>
                 Tier("G8 Galileo Samples Database").OpenSession(new MemoryStream(new byte[] { 1, 2, 3 })));
+
+            SampleBrowserParam saved = (SampleBrowserParam)Tier("G8 Galileo Samples Database").NewSession();
+            saved.SampleIDs.Add(new System.Text.StringBuilder("not a sample id"));
+            MemoryStream stream = new MemoryStream();
+            saved.Save(stream);
+            stream.Position = 0;
+            Assert.Throws<Topos.ToposExceptions.BSTierException>(() => Tier("G8 Galileo Samples Database").OpenSession(stream));
         }
 
         [Fact]
@@ -194,6 +201,8 @@ namespace DrariLix.Data.Tests
             Assert.True(loaded.ElemLow && loaded.ElemHigh);
             Assert.Equal("N", loaded.GetSymbol);
             Assert.Equal(-1, loaded.ElementNR);
+            Assert.Equal(ElementInfo.ELowHighState.High,
+                RoundTrip<ElementInfo>(new ElementInfo("Oxygen") { LowHighState = ElementInfo.ELowHighState.High }).LowHighState);
         }
 
         private static T RoundTrip<T>(object value)
