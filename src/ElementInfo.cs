@@ -148,7 +148,6 @@ namespace DrariLix.Data
             }
             set 
             {
-                mLowHighState = value;            
                 mElemLow = value == ELowHighState.Low;
                 mElemHigh = value == ELowHighState.High;
             }
