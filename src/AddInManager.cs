@@ -24,39 +24,33 @@ namespace DrariLix.Data
             if (bsTierInfo.DataTypeName.CompareTo("Samples File") == 0)
             {
                // Load a samples file
-                bool isFolder = false;
-                // Samples File is opened as a single file rather than a folder.
-                bsTier = new BSTSamplesFile(isFolder);
+                bool isFlat = false;
+                // Samples File is read into linked Samples and Elements tables rather than a flat table.
+                bsTier = new BSTSamplesFile(isFlat);
             }
             else if (bsTierInfo.DataTypeName.CompareTo("G8 Galileo Samples Database") == 0)
             {
-                JuweUtils.Instrument instrument = JuweUtils.Instrument.Galileo;
-                bsTier = new BSTSample(instrument);
+                bsTier = new BSTSample(JuweUtils.Instrument.Galileo);
             }
             else if (bsTierInfo.DataTypeName.CompareTo("G4 Phoenix Samples Database") == 0)
             {
-                JuweUtils.Instrument instrument = JuweUtils.Instrument.Phoenix;
-                bsTier = new BSTSample(instrument);
+                bsTier = new BSTSample(JuweUtils.Instrument.Phoenix);
             }
             else if (bsTierInfo.DataTypeName.CompareTo("G4 Icarus Samples Database") == 0)
             {
-                JuweUtils.Instrument instrument = JuweUtils.Instrument.Icarus;
-                bsTier = new BSTSample(instrument);
+                bsTier = new BSTSample(JuweUtils.Instrument.Icarus);
             }
             else if (bsTierInfo.DataTypeName.CompareTo("Monitor G8 Galileo Samples Database") == 0)
             {
-                JuweUtils.Instrument instrument = JuweUtils.Instrument.Galileo;
-                bsTier = new BSTMonitor(instrument);
+                bsTier = new BSTMonitor(JuweUtils.Instrument.Galileo);
             }
             else if (bsTierInfo.DataTypeName.CompareTo("Monitor G4 Phoenix Samples Database") == 0)
             {
-                JuweUtils.Instrument instrument = JuweUtils.Instrument.Phoenix;
-                bsTier = new BSTMonitor(instrument);
+                bsTier = new BSTMonitor(JuweUtils.Instrument.Phoenix);
             }
             else if (bsTierInfo.DataTypeName.CompareTo("Monitor G4 Icarus Samples Database") == 0)
             {
-                JuweUtils.Instrument instrument = JuweUtils.Instrument.Icarus;
-                bsTier = new BSTMonitor(instrument);
+                bsTier = new BSTMonitor(JuweUtils.Instrument.Icarus);
             }
             return bsTier;
         }
