@@ -80,9 +80,7 @@ namespace DrariLix.Data
 
         public bool ValidateData(int RecordId)
         {
-            bool b_return = false;
-
-            return b_return;
+            return false;
         }
 
 		#endregion

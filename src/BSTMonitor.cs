@@ -821,14 +821,12 @@ namespace DrariLix.Data
 
         public override void AddMonitorMessage(string msg)
         {
-            MonitorMsgEventArg evArg = new MonitorMsgEventArg(msg);
-            SendMonitorMessage(evArg);
+            SendMonitorMessage(new MonitorMsgEventArg(msg));
         }
 
         public override void AddMonitorSampleStatus(string msg)
         {
-            MonitorMsgEventArg evArg = new MonitorMsgEventArg(msg, true);
-            SendMonitorMessage(evArg);
+            SendMonitorMessage(new MonitorMsgEventArg(msg, true));
         }
 
         #endregion // Element List Monitor Implementation

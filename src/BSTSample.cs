@@ -199,9 +199,7 @@ namespace DrariLix.Data
 		/// <returns>IBSTierSetup</returns>
 		protected override IBSTierSetup InvokeBSTierSetup()
 		{
-			IBSTierSetup ibstSetup;
-			ibstSetup = new SampleBrowserDlg(this, mISetupParams);
-			return ibstSetup;
+			return new SampleBrowserDlg(this, mISetupParams);
 		}
 		
 		/// <summary>
@@ -449,7 +447,7 @@ namespace DrariLix.Data
 
 		public override void TestConnection()
 		{
-			IGenPurpose igen = ((ITopos)mProviderJuwe).GetGenPurpose();
+			IGenPurpose igen = mProviderJuwe.GetGenPurpose();
 			try
 			{
 				igen.TestConnection();

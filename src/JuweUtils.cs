@@ -39,8 +39,7 @@ namespace DrariLix.Data
         {
             // Only the date part of dtDate and the time part of dtTime are used; milliseconds are
             // dropped, e.g. 2-Mar + 14:05:09.750 gives 2-Mar 14:05:09.
-            DateTime d = new DateTime(dtDate.Year, dtDate.Month, dtDate.Day, dtTime.Hour, dtTime.Minute, dtTime.Second);
-            return d;
+            return new DateTime(dtDate.Year, dtDate.Month, dtDate.Day, dtTime.Hour, dtTime.Minute, dtTime.Second);
         }
 
         static public string TranslateScope(int scopeId)

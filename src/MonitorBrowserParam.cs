@@ -33,7 +33,7 @@ namespace DrariLix.Data
 				info.AddValue("FilterList", mFilterList);
 			else
 			{
-				info.AddValue("FilterList", (ColFilterList)null);
+				info.AddValue("FilterList", null);
 			}
 		}
 		public ColFilterList FilterList

@@ -156,9 +156,7 @@ namespace DrariLix.Data
 		/// <returns>true if the record exists else false</returns>
 		public bool ValidateData(int RecordId)
 		{
-			bool validate = false;
-			
-			return validate;
+			return false;
 		}
 	}
 
@@ -333,9 +331,7 @@ namespace DrariLix.Data
 		/// <returns>true if the record exists else false</returns>
 		public bool ValidateData(int RecordId)
 		{
-			bool validate = false;
-			
-			return validate;
+			return false;
 		}
 	}
 
