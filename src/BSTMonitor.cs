@@ -582,7 +582,7 @@ namespace DrariLix.Data
             return status;
         }
 
-        #endregion // Public Methods
+        #endregion // Overrides
       
 
         #region " IMonitor "
@@ -835,7 +835,7 @@ namespace DrariLix.Data
         {
             Dispose(true);
         }
-        #region " IBSTierMonitorBrowser Implementation "
+        #region " IMonitorBrowser Implementation "
 
         public void MonitorBrowser(DataSet ds)
         {
@@ -849,7 +849,7 @@ namespace DrariLix.Data
                 mMonBrwParam.DeleteFilterList();
             }
         }
-        #endregion // IBSTierMonitorBrowser Implementation
+        #endregion // IMonitorBrowser Implementation
 
     }
 }

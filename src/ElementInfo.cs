@@ -156,9 +156,9 @@ namespace DrariLix.Data
 
         public string GetScopeText(int scope)
         {
-            if (scope == 0)
+            if (scope == GetLowDBValue)
                 return "Low";
-            else if (scope == 1)
+            else if (scope == GetHighDBValue)
                 return "High";
             else
                 return "";
