@@ -25,7 +25,6 @@ namespace DrariLix.Data
         [NonSerialized]
         private string mSymbol = null;
         private int mVersion = 2;
-        private ELowHighState mLowHighState = ELowHighState.Off;
         public ElementInfo(string elem)
         {
             this.mElem = elem;            
@@ -42,12 +41,8 @@ namespace DrariLix.Data
             // For backwards compatibility
             if (version == 1)
             {
-                mLowHighState = (ELowHighState)info.GetValue("LowHighState", typeof(ELowHighState));
-                // An Off state leaves both flags false.
-                if (mLowHighState == ELowHighState.Low)
-                    mElemLow = true;
-                else if(mLowHighState == ELowHighState.High)
-                    mElemHigh = true;
+                // The setter turns the stored state into the ElemLow and ElemHigh flags.
+                LowHighState = (ELowHighState)info.GetValue("LowHighState", typeof(ELowHighState));
             }
 
             // The symbol is not serialized, so it is rebuilt from the element name on every load.
